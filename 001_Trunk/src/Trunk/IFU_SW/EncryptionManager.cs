@@ -1,0 +1,68 @@
+using System.Linq;
+using System.IO;
+using System.Security.Cryptography;
+
+namespace Telnonia
+{
+    class EncryptionManager
+    {
+        private RijndaelManaged RMCrypto = null;
+        private ICryptoTransform e = null;
+        private ICryptoTransform d = null;
+
+        public EncryptionManager(byte[] key, byte[] IV)
+        {
+            RMCrypto = new RijndaelManaged();
+            e = RMCrypto.CreateEncryptor(key, IV);
+            d = RMCrypto.CreateDecryptor(key, IV);
+        }
+
+        public MemoryStream EncryptStream(Stream InputStream)
+        {
+            MemoryStream OutputMS = new MemoryStream();
+            RijndaelManaged Algorithm = new RijndaelManaged();
+            Algorithm.Padding = PaddingMode.PKCS7;
+            CryptoStream cs = new CryptoStream(OutputMS, e, CryptoStreamMode.Write);
+            int iByte;
+            try
+            {
+                while ((iByte = InputStream.ReadByte()) != -1)
+                {
+                    cs.WriteByte((byte)iByte);
+                }
+            }
+            finally
+            {
+                cs.Close();
+                InputStream.Close();
+            }
+            MemoryStream ms = new MemoryStream(OutputMS.ToArray());
+            OutputMS.Close();
+            return ms;
+        }
+
+        public MemoryStream DecryptStream(Stream InputStream)
+        {
+            MemoryStream OutputMS = new MemoryStream();
+            RijndaelManaged Algorithm = new RijndaelManaged();
+            Algorithm.Padding = PaddingMode.PKCS7;
+            CryptoStream cs = new CryptoStream(InputStream, d, CryptoStreamMode.Read);
+            int iByte;
+            try
+            {
+                while ((iByte = cs.ReadByte()) != -1)
+                {
+                    OutputMS.WriteByte((byte)iByte);
+                }
+            }
+            finally
+            {
+                cs.Close();
+                InputStream.Close();
+            }
+            MemoryStream ms = new MemoryStream(OutputMS.ToArray());
+            OutputMS.Close();
+            return ms;
+        }
+    }
+}
