@@ -79,8 +79,8 @@ namespace IHex
 		///<param name="stream">A stream to be read from.</param>
 		private void readFromStream(System.IO.Stream stream)
 		{
-			dataLength = 0; //Reset the length to 0 to make sure we get the right size.
 			InitDataArray(0x10000); //Cache the size.
+			dataLength = 0; //Reset the length to 0 to make sure we get the right size.
 			string scratch;
 			System.IO.StreamReader file = new System.IO.StreamReader(stream);
 			

@@ -34,7 +34,7 @@ namespace IFirmwareUpdate
         private object m_SaveZWaveNetworkSettingsExecutingLockObject = new object();
 
         private bool m_CodeIsChangingAllDevicesCheckBox = false;
-        private Color m_UpdatableDeviceColor = Color.FromArgb(0x00, 0x00, 0x55, 0xA5);
+        private Color m_UpdatableDeviceColor = Color.FromArgb(0xFF, 0x00, 0x55, 0xA5);
 
         private ZWaveController m_ZWaveController = null;
         private IW_FirmwareFile m_FirmwareFile = null;
