@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using ControlThink.ZWave;
+using Xunit;
+using static IFirmwareUpdate.Tests.TestHelpers;
+
+namespace IFirmwareUpdate.Tests
+{
+    public class MainFormTests
+    {
+        private static readonly string[] NETWORK = new string[]
+        {
+            "home 00A1B2C3",
+            "controller 01 primary",
+            "node 02 0005 4341 0001 1.5",
+            "node 03 - - - -",
+            "node 04 0086 0003 0006 3.2",
+        };
+
+        [Fact]
+        public void StartListsEachDeviceButTheControllerAndSavesTheirIDs()
+        {
+            ZWaveController controller = Connect(NETWORK);
+            MainForm mainForm = StartMainForm(controller);
+
+            ListViewItem dimmer = Row(mainForm, "002");
+            Assert.Equal(new string[] { "InTouch Dimmer", "1.05", "1.10" }, new string[] { dimmer.SubItems[2].Text, dimmer.SubItems[3].Text, dimmer.SubItems[4].Text });
+            Assert.Equal(Color.FromArgb(0x00, 0x55, 0xA5).ToArgb(), dimmer.ForeColor.ToArgb());
+            Assert.Equal("Unknown", Row(mainForm, "003").SubItems[3].Text);
+            Assert.Null(Row(mainForm, "001"));
+            Assert.Null(Row(mainForm, "004"));
+            string xml = File.ReadAllText(NetworkFilePath(mainForm, controller));
+            Assert.Contains("NodeID=\"2\" ManufacturerID=\"5\" ManufacturerProductID=\"1\" ManufacturerProductTypeID=\"17217\"", xml);
+            Assert.Contains("NodeID=\"4\" ManufacturerID=\"134\"", xml);
+            mainForm.Dispose();
+        }
+
+        [Fact]
+        public void RefreshDeviceQueriesThatNodeAlone()
+        {
+            ZWaveController controller = Connect(NETWORK);
+            MainForm mainForm = StartMainForm(controller);
+            List<DeviceInfo> deviceInfoList = (List<DeviceInfo>)Field(mainForm, "m_DeviceInfoList");
+            DeviceInfo[] before = deviceInfoList.ToArray();
+
+            mainForm.GetType().GetField("m_ZWaveDeviceForContextMenu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(mainForm, controller.Devices.GetByNodeID(2));
+            Call(mainForm, "contextMenuRefreshDevice_Click", null, EventArgs.Empty);
+
+            Assert.Equal(before.Length, deviceInfoList.Count);
+            Assert.NotSame(before[1], deviceInfoList[1]);
+            Assert.Equal(1.05f, deviceInfoList[1].Version);
+            Assert.Same(before[0], deviceInfoList[0]);
+            Assert.Same(before[2], deviceInfoList[2]);
+            mainForm.Dispose();
+        }
+
+        [Fact]
+        public void OnlyRowsWithAKnownTypeAndFileVersionCanBeChecked()
+        {
+            MainForm mainForm = StartMainForm(Connect(NETWORK));
+
+            // the handler as Windows calls it before a check box changes: it may turn the new state back
+            ListView lstDevices = (ListView)Field(mainForm, "lstDevices");
+            ItemCheckEventArgs unknownType = new ItemCheckEventArgs(Row(mainForm, "003").Index, CheckState.Checked, CheckState.Unchecked);
+            Call(mainForm, "lstDevices_ItemCheck", lstDevices, unknownType);
+            Assert.Equal(CheckState.Unchecked, unknownType.NewValue);
+            ItemCheckEventArgs updateAvailable = new ItemCheckEventArgs(Row(mainForm, "002").Index, CheckState.Checked, CheckState.Unchecked);
+            Call(mainForm, "lstDevices_ItemCheck", lstDevices, updateAvailable);
+            Assert.Equal(CheckState.Checked, updateAvailable.NewValue);
+            Assert.False(((Button)Field(mainForm, "btnUpdate")).Enabled);
+
+            Row(mainForm, "002").Checked = true;
+            Assert.True(Row(mainForm, "002").Checked);
+            Assert.True(((Button)Field(mainForm, "btnUpdate")).Enabled);
+            mainForm.Dispose();
+        }
+    }
+}
