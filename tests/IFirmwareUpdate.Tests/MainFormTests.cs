@@ -21,10 +21,10 @@ namespace IFirmwareUpdate.Tests
         };
 
         [Fact]
-        public void StartListsEachDeviceButTheControllerAndSavesTheirIDs()
+        public void RefreshListsEachDeviceButTheControllerAndSavesTheirIDs()
         {
-            ZWaveController controller = Connect(NETWORK);
-            MainForm mainForm = StartMainForm(controller);
+            ZWaveController controller = new ZWaveController();
+            MainForm mainForm = StartMainForm(controller, NETWORK);
 
             ListViewItem dimmer = Row(mainForm, "002");
             Assert.Equal(new string[] { "InTouch Dimmer", "1.05", "1.10" }, new string[] { dimmer.SubItems[2].Text, dimmer.SubItems[3].Text, dimmer.SubItems[4].Text });
@@ -35,14 +35,14 @@ namespace IFirmwareUpdate.Tests
             string xml = File.ReadAllText(NetworkFilePath(mainForm, controller));
             Assert.Contains("NodeID=\"2\" ManufacturerID=\"5\" ManufacturerProductID=\"1\" ManufacturerProductTypeID=\"17217\"", xml);
             Assert.Contains("NodeID=\"4\" ManufacturerID=\"134\"", xml);
-            mainForm.Dispose();
+            mainForm.Hide();
         }
 
         [Fact]
         public void RefreshDeviceQueriesThatNodeAlone()
         {
-            ZWaveController controller = Connect(NETWORK);
-            MainForm mainForm = StartMainForm(controller);
+            ZWaveController controller = new ZWaveController();
+            MainForm mainForm = StartMainForm(controller, NETWORK);
             List<DeviceInfo> deviceInfoList = (List<DeviceInfo>)Field(mainForm, "m_DeviceInfoList");
             DeviceInfo[] before = deviceInfoList.ToArray();
 
@@ -54,13 +54,13 @@ namespace IFirmwareUpdate.Tests
             Assert.Equal(1.05f, deviceInfoList[1].Version);
             Assert.Same(before[0], deviceInfoList[0]);
             Assert.Same(before[2], deviceInfoList[2]);
-            mainForm.Dispose();
+            mainForm.Hide();
         }
 
         [Fact]
         public void OnlyRowsWithAKnownTypeAndFileVersionCanBeChecked()
         {
-            MainForm mainForm = StartMainForm(Connect(NETWORK));
+            MainForm mainForm = StartMainForm(new ZWaveController(), NETWORK);
 
             // the handler as Windows calls it before a check box changes: it may turn the new state back
             ListView lstDevices = (ListView)Field(mainForm, "lstDevices");
@@ -75,7 +75,7 @@ namespace IFirmwareUpdate.Tests
             Row(mainForm, "002").Checked = true;
             Assert.True(Row(mainForm, "002").Checked);
             Assert.True(((Button)Field(mainForm, "btnUpdate")).Enabled);
-            mainForm.Dispose();
+            mainForm.Hide();
         }
     }
 }

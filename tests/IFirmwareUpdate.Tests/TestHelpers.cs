@@ -54,16 +54,30 @@ namespace IFirmwareUpdate.Tests
         }
 
         /// <summary>
-        /// A stand-in controller connected to a network file of the given lines.
+        /// Connects a stand-in controller to a network file of the given lines.
         /// </summary>
-        public static ZWaveController Connect(params string[] networkLines)
+        public static ZWaveController Connect(ZWaveController controller, params string[] networkLines)
         {
             string path = Path.GetTempFileName();
             File.WriteAllLines(path, networkLines);
             Environment.SetEnvironmentVariable("ZWAVE_NETWORK", path);
-            ZWaveController controller = new ZWaveController();
             controller.Connect();
             return controller;
+        }
+
+        /// <summary>
+        /// Starts the main window, connects its controller to the network once the window is shown (so that no refresh
+        /// runs while the window is made), refreshes as Network > Refresh does and waits for the list.
+        /// </summary>
+        public static MainForm StartMainForm(ZWaveController controller, params string[] networkLines)
+        {
+            MainForm mainForm = new MainForm(controller, new string[] { WriteFirmwareFile(FIRMWARE_TEXT) });
+            mainForm.Show();
+            Connect(controller, networkLines);
+            DateTime startTime = DateTime.UtcNow;
+            Call(mainForm, "mnuNetworkRefresh_Click", null, EventArgs.Empty);
+            WaitForRefresh(mainForm, controller, startTime);
+            return mainForm;
         }
 
         /// <summary>
@@ -78,18 +92,6 @@ namespace IFirmwareUpdate.Tests
                 Thread.Sleep(10);
             }
             Assert.True(done());
-        }
-
-        /// <summary>
-        /// Starts the main window as Program.Main does, and waits for its refresh of the network's devices.
-        /// </summary>
-        public static MainForm StartMainForm(ZWaveController controller)
-        {
-            DateTime startTime = DateTime.UtcNow;
-            MainForm mainForm = new MainForm(controller, new string[] { WriteFirmwareFile(FIRMWARE_TEXT) });
-            mainForm.Show();
-            WaitForRefresh(mainForm, controller, startTime);
-            return mainForm;
         }
 
         /// <summary>

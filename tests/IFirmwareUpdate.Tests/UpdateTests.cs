@@ -22,7 +22,7 @@ namespace IFirmwareUpdate.Tests
         [Fact]
         public void TransferFlashesAnsweringDeviceAndRetriesSilentOneUntilAborted()
         {
-            ZWaveController controller = Connect(NETWORK);
+            ZWaveController controller = Connect(new ZWaveController(), NETWORK);
             IW_Device dimmer = new IW_FirmwareFile(WriteFirmwareFile(FIRMWARE_TEXT)).Devices["CA0001"];
 
             IW_FirmwareTransfer transfer = new IW_FirmwareTransfer(controller);
@@ -42,7 +42,7 @@ namespace IFirmwareUpdate.Tests
         [Fact]
         public void ChecklistFlashesEachChosenDeviceAndMarksIt()
         {
-            ZWaveController controller = Connect(NETWORK);
+            ZWaveController controller = Connect(new ZWaveController(), NETWORK);
             IW_FirmwareFile firmwareFile = new IW_FirmwareFile(WriteFirmwareFile(FIRMWARE_TEXT));
             List<DeviceInfo> devices = new List<DeviceInfo>();
             foreach (byte nodeID in new byte[] { 2, 3 })
@@ -66,7 +66,7 @@ namespace IFirmwareUpdate.Tests
             ListView lstDevices = (ListView)Field(checklistForm, "lstDevices");
             Assert.Equal(new int[] { 1, 2 }, new int[] { lstDevices.Items[0].ImageIndex, lstDevices.Items[1].ImageIndex });
             Assert.Equal("1.10", lstDevices.Items[0].SubItems[3].Text);
-            checklistForm.Dispose();
+            checklistForm.Hide();
         }
     }
 }
