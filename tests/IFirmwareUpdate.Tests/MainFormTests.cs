@@ -62,14 +62,8 @@ namespace IFirmwareUpdate.Tests
         {
             MainForm mainForm = StartMainForm(new ZWaveController(), NETWORK);
 
-            // the handler as Windows calls it before a check box changes: it may turn the new state back
-            ListView lstDevices = (ListView)Field(mainForm, "lstDevices");
-            ItemCheckEventArgs unknownType = new ItemCheckEventArgs(Row(mainForm, "003").Index, CheckState.Checked, CheckState.Unchecked);
-            Call(mainForm, "lstDevices_ItemCheck", lstDevices, unknownType);
-            Assert.Equal(CheckState.Unchecked, unknownType.NewValue);
-            ItemCheckEventArgs updateAvailable = new ItemCheckEventArgs(Row(mainForm, "002").Index, CheckState.Checked, CheckState.Unchecked);
-            Call(mainForm, "lstDevices_ItemCheck", lstDevices, updateAvailable);
-            Assert.Equal(CheckState.Checked, updateAvailable.NewValue);
+            Row(mainForm, "003").Checked = true;
+            Assert.False(Row(mainForm, "003").Checked);
             Assert.False(((Button)Field(mainForm, "btnUpdate")).Enabled);
 
             Row(mainForm, "002").Checked = true;

@@ -43,6 +43,7 @@ namespace IFirmwareUpdate
 
         private string m_ApplicationDataDirectoryPath = String.Empty;
         private ZWaveDevice m_ZWaveDeviceForContextMenu = null;
+        private ItemCheckEventArgs m_LastItemCheckEventArgs = null;
 
         #endregion
 
@@ -531,6 +532,7 @@ namespace IFirmwareUpdate
         private void lstDevices_ItemCheck(object sender, ItemCheckEventArgs e)
         {
             ListViewItem listViewItem = ((ListView)sender).Items[e.Index];
+            this.m_LastItemCheckEventArgs = e;
 
             // filter out unavailable to update devices
             if (listViewItem.SubItems[MainForm.SUBITEM_INDEX_PRODUCT_TYPE].Text == "Unknown" || listViewItem.SubItems[MainForm.SUBITEM_INDEX_AVAILABLE_VERSION].Text == "Unknown")
@@ -582,6 +584,13 @@ namespace IFirmwareUpdate
 
         private void lstDevices_ItemChecked(object sender, ItemCheckedEventArgs e)
         {
+            // mono's list view checks the item even where lstDevices_ItemCheck turned the new value back; undo it
+            if (e.Item.Checked == true && this.m_LastItemCheckEventArgs != null && this.m_LastItemCheckEventArgs.Index == e.Item.Index && this.m_LastItemCheckEventArgs.NewValue == CheckState.Unchecked)
+            {
+                e.Item.Checked = false;
+                return;
+            }
+
             // if one is unchecked, uncheck the header checkbox too
             if (e.Item.Checked == false)
             {
