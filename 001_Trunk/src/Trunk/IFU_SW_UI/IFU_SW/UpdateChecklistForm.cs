@@ -458,8 +458,8 @@ namespace IFirmwareUpdate
                     this.Invoke((NoReturnNoParameterDelegate)delegate
                     {
                         updateCancelForm.Visible = false;
+                        updateCancelForm.Dispose();
                     });
-                    updateCancelForm.Dispose();
                 }
                 catch { }
                 updateCancelForm = null;
