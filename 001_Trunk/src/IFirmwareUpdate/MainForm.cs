@@ -148,6 +148,7 @@ namespace IFirmwareUpdate
             }
 
             // attempt to refresh the network in the list view
+            this.CreateHandle();
             this.QueueRefreshDevices();
         }
         #endregion
