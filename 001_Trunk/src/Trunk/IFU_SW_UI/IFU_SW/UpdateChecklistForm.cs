@@ -457,7 +457,7 @@ namespace IFirmwareUpdate
                 {
                     this.Invoke((NoReturnNoParameterDelegate)delegate
                     {
-                        updateCancelForm.Visible = false;
+                        updateCancelForm.Close();
                         updateCancelForm.Dispose();
                     });
                 }
