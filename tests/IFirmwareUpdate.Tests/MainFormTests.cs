@@ -21,7 +21,7 @@ namespace IFirmwareUpdate.Tests
         };
 
         [Fact]
-        public void RefreshListsEachDeviceButTheControllerAndSavesTheirIDs()
+        public void RefreshListsEachDeviceButTheControllerAndSavesTheirIDsKeptWhenANodeFallsSilent()
         {
             ZWaveController controller = new ZWaveController();
             MainForm mainForm = StartMainForm(controller, NETWORK);
@@ -35,6 +35,13 @@ namespace IFirmwareUpdate.Tests
             string xml = File.ReadAllText(NetworkFilePath(mainForm, controller));
             Assert.Contains("NodeID=\"2\" ManufacturerID=\"5\" ManufacturerProductID=\"1\" ManufacturerProductTypeID=\"17217\"", xml);
             Assert.Contains("NodeID=\"4\" ManufacturerID=\"134\"", xml);
+            mainForm.Hide();
+
+            // the same network with node 02 silent: its IDs come from the saved file (MONO_IOMAP=all, see README)
+            controller = new ZWaveController();
+            mainForm = StartMainForm(controller, NETWORK[0], NETWORK[1], "node 02 - - - -", NETWORK[3], NETWORK[4]);
+            Assert.Equal("Unknown", Row(mainForm, "002").SubItems[3].Text);
+            Assert.Contains("NodeID=\"2\" ManufacturerID=\"5\" ManufacturerProductID=\"1\" ManufacturerProductTypeID=\"17217\"", File.ReadAllText(NetworkFilePath(mainForm, controller)));
             mainForm.Hide();
         }
 
