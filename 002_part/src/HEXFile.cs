@@ -111,11 +111,11 @@ namespace IHex
 							break;
 						case RecordFormat.ExtendedSegmentAddress:
 							instanceExtended = new ExtendedSegmentAddress(scratch);
-							if(!(((instanceExtended.ExtendedAddress << 4) + Data.Length) <= Data.Length))
+							if(!(((instanceExtended.ExtendedAddress << 4) + 0x10000) <= Data.Length))
 							{
 								byte[] scratchX = new byte[Data.Length];
 								Data.CopyTo(scratchX,0);
-								Data = new byte[(instanceExtended.ExtendedAddress << 4) + Data.Length];
+								Data = new byte[(instanceExtended.ExtendedAddress << 4) + 0x10000];
 								scratchX.CopyTo(Data,0);
 								for(long i = scratchX.Length; i < Data.Length;i++)
 								{
@@ -125,11 +125,11 @@ namespace IHex
 							break;
 						case RecordFormat.ExtendedLinearAddress:
 							instanceLinear = new ExtendedLinearAddress(scratch);
-							if(!(((instanceLinear.ExtendedAddress << 16) + Data.Length) <= Data.Length))
+							if(!(((instanceLinear.ExtendedAddress << 16) + 0x10000) <= Data.Length))
 							{
 								byte[] scratchX = new byte[Data.Length];
 								Data.CopyTo(scratchX,0);
-								Data = new byte[(instanceLinear.ExtendedAddress << 16) + Data.Length];
+								Data = new byte[(instanceLinear.ExtendedAddress << 16) + 0x10000];
 								scratchX.CopyTo(Data,0);
 								for(long i = scratchX.Length; i < Data.Length;i++)
 								{
@@ -205,9 +205,9 @@ namespace IHex
 				DataRecord dataX = new DataRecord(Data,i,(i + 0x10 < dataLength)?i + 0x10:dataLength,i);
 				
 				dataX.writeTo(sw);
-				if(!((i & 0x10000) == ((i + 0x10) & 0x10000)) && (i + 0x10 < dataLength))
+				if(!((i & ~0xFFFFL) == ((i + 0x10) & ~0xFFFFL)) && (i + 0x10 < dataLength))
 				{
-					new ExtendedSegmentAddress((int)((i + 0x10) & 0x10000) >> 4).writeTo(sw);
+					new ExtendedSegmentAddress((int)(((i + 0x10) & ~0xFFFFL) >> 4)).writeTo(sw);
 				}
 			}
 			EOF eof = new EOF();

@@ -22,7 +22,7 @@ namespace IHex
 			byte ByteCount = DataLength;
 
 			//Verify the record is the correct length.  ByteCount + spec bytes + : + checksum
-			byte CorrectLength = (byte)(9 + ByteCount * 2 + 2);
+			int CorrectLength = 9 + ByteCount * 2 + 2;
 			if(HEXval.Length != CorrectLength)
 			{
 				throw new System.ArgumentException("Specified length " + HEXval.Length + " does not match actual length of " + CorrectLength + ".","HEXLine");
@@ -106,8 +106,8 @@ namespace IHex
 			HEXHE.Append("02");
 			HEXHE.Append("0000"); //Ignored bytes for ExtendedLinearAddress
 			HEXHE.Append("04");
-			HEXHE.Append(String.Format("{0,2:X}", (extendedAddress & 0x00FF)).Replace(' ','0'));//Extract the second nibble pair specifying our extended address.
 			HEXHE.Append(String.Format("{0,2:X}", (extendedAddress >> 8)).Replace(' ','0'));//Extract the first nibble pair specifying our extended address.
+			HEXHE.Append(String.Format("{0,2:X}", (extendedAddress & 0x00FF)).Replace(' ','0'));//Extract the second nibble pair specifying our extended address.
 			HEXval = HEXHE.ToString() + "00";
 			HEXHE.Append(String.Format("{0,2:X}", this.Checksum)).Replace(' ','0');			//Cheating here due to setting HEXval length.
 			HEXval = HEXHE.ToString();

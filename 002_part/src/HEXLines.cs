@@ -155,7 +155,7 @@ namespace IHex
 			HEXHE.Append(String.Format("{0,2:X}", data.Length).Replace(' ','0'));
 			HEXHE.Append(String.Format("{0,2:X}", address >> 8).Replace(' ','0'));              //Writes the address first Byte
 			HEXHE.Append(String.Format("{0,2:X}", address & 0x00FF).Replace(' ','0'));          //Writed the Address Last Byte
-			HEXHE.Append("00");                                                                 //Constant Writes the Record Format
+			HEXHE.Append("03");                                                                 //Constant Writes the Record Format
 			for(int i = 0; i < data.Length; i++)                                                //Writes the data to a string.
 			{
 				HEXHE.Append(String.Format("{0,2:X}", data[i]).Replace(' ','0'));
