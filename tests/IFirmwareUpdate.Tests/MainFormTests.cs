@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using ControlThink.ZWave;
 using Xunit;
@@ -54,13 +55,29 @@ namespace IFirmwareUpdate.Tests
             DeviceInfo[] before = deviceInfoList.ToArray();
 
             mainForm.GetType().GetField("m_ZWaveDeviceForContextMenu", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(mainForm, controller.Devices.GetByNodeID(2));
+            DateTime startTime = DateTime.UtcNow;
             Call(mainForm, "contextMenuRefreshDevice_Click", null, EventArgs.Empty);
+            WaitForRefresh(mainForm, controller, startTime);
 
             Assert.Equal(before.Length, deviceInfoList.Count);
             Assert.NotSame(before[1], deviceInfoList[1]);
             Assert.Equal(1.05f, deviceInfoList[1].Version);
             Assert.Same(before[0], deviceInfoList[0]);
             Assert.Same(before[2], deviceInfoList[2]);
+
+            // asked for while a full refresh runs (node 03 is silent), it waits for that refresh without holding the
+            // window; the watchdog frees a window that waits for the refresh's lock while the refresh waits for it
+            object refreshLock = Field(mainForm, "m_RefreshDevicesExecutingLockObject");
+            Call(mainForm, "mnuNetworkRefresh_Click", null, EventArgs.Empty);
+            Pump(() => ((ProgressBar)Field(mainForm, "progressBarDevices")).Visible && !TryLock(refreshLock));
+            DeviceInfo fromFullRefresh = deviceInfoList[1];
+            Thread formThread = Thread.CurrentThread;
+            using (System.Threading.Timer watchdog = new System.Threading.Timer(delegate { formThread.Interrupt(); }, null, 3000, Timeout.Infinite))
+            {
+                Call(mainForm, "contextMenuRefreshDevice_Click", null, EventArgs.Empty);
+            }
+            Pump(() => deviceInfoList[1] != fromFullRefresh && deviceInfoList[1].Version.HasValue && TryLock(refreshLock));
+            Assert.Equal("1.05", Row(mainForm, "002").SubItems[3].Text);
             mainForm.Hide();
         }
 

@@ -100,15 +100,20 @@ namespace IFirmwareUpdate.Tests
         public static void WaitForRefresh(MainForm mainForm, ZWaveController controller, DateTime startTime)
         {
             object refreshLock = Field(mainForm, "m_RefreshDevicesExecutingLockObject");
-            Pump(delegate
+            Pump(() => File.GetLastWriteTimeUtc(NetworkFilePath(mainForm, controller)) >= startTime && TryLock(refreshLock));
+        }
+
+        /// <summary>
+        /// Whether no other thread holds the lock now.
+        /// </summary>
+        public static bool TryLock(object lockObject)
+        {
+            if (Monitor.TryEnter(lockObject) == false)
             {
-                if (File.GetLastWriteTimeUtc(NetworkFilePath(mainForm, controller)) < startTime || !Monitor.TryEnter(refreshLock))
-                {
-                    return false;
-                }
-                Monitor.Exit(refreshLock);
-                return true;
-            });
+                return false;
+            }
+            Monitor.Exit(lockObject);
+            return true;
         }
 
         public static string NetworkFilePath(MainForm mainForm, ZWaveController controller)

@@ -56,17 +56,29 @@ namespace IFirmwareUpdate.Tests
                 deviceInfo.ProductType = "InTouch Dimmer";
                 devices.Add(deviceInfo);
             }
+            // a device that the file doesn't hold, and one whose IDs and key are unknown, fail without a flash
+            DeviceInfo notInFile = new DeviceInfo();
+            notInFile.Device = controller.Devices.GetByNodeID(2);
+            notInFile.ProductKey = "CA0009";
+            devices.Add(notInFile);
+            DeviceInfo withoutIDs = new DeviceInfo();
+            withoutIDs.Device = controller.Devices.GetByNodeID(2);
+            devices.Add(withoutIDs);
 
             UpdateChecklistForm checklistForm = new UpdateChecklistForm(controller, firmwareFile, devices);
             checklistForm.Show();
+            // the window stays open while its devices are updated
+            checklistForm.Close();
+            Assert.False(checklistForm.IsDisposed);
             Button btnCancelClose = (Button)Field(checklistForm, "btnCancelClose");
             Pump(() => btnCancelClose.Text == "&Close");
 
             Assert.Equal("Update complete", ((Label)Field(checklistForm, "lblTimeRemaining")).Text);
             ListView lstDevices = (ListView)Field(checklistForm, "lstDevices");
-            Assert.Equal(new int[] { 1, 2 }, new int[] { lstDevices.Items[0].ImageIndex, lstDevices.Items[1].ImageIndex });
+            Assert.Equal(new int[] { 1, 2, 2, 2 }, new int[] { lstDevices.Items[0].ImageIndex, lstDevices.Items[1].ImageIndex, lstDevices.Items[2].ImageIndex, lstDevices.Items[3].ImageIndex });
             Assert.Equal("1.10", lstDevices.Items[0].SubItems[3].Text);
-            checklistForm.Hide();
+            checklistForm.Close();
+            Assert.True(checklistForm.IsDisposed);
         }
     }
 }

@@ -121,7 +121,6 @@ namespace IFirmwareUpdate
                 catch
                 {
                     MessageBox.Show(this, "Warning: the firmware file is invalid and could not be opened.", "Error - Telnonia Firmware Update", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                    return;
                 }
             }
             else
@@ -137,7 +136,6 @@ namespace IFirmwareUpdate
                     catch
                     {
                         MessageBox.Show(this, "Warning: the default firmware file is invalid and could not be opened.", "Error - Telnonia Firmware Update", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                        return;
                     }
                 }
                 else
@@ -647,6 +645,12 @@ namespace IFirmwareUpdate
                 return;
             }
 
+            // a refresh is rebuilding the device list in its background thread, and unchecks the rows
+            if (Monitor.TryEnter(this.m_RefreshDevicesExecutingLockObject) == false)
+            {
+                return;
+            }
+
             // get a list of checked devices from the list view
             List<DeviceInfo> checkedDeviceInfoList = new List<DeviceInfo>();
             foreach (ListViewItem listViewItem in this.lstDevices.Items)
@@ -663,6 +667,7 @@ namespace IFirmwareUpdate
                     }
                 }
             }
+            Monitor.Exit(this.m_RefreshDevicesExecutingLockObject);
 
             // if we have devices to update, show the progress form
             if (checkedDeviceInfoList.Count > 0)
@@ -839,7 +844,11 @@ namespace IFirmwareUpdate
                 {
                     this.m_ZWaveController.BeginReceiveConfiguration(new AsyncCallback(this.JoinNetwork_CompleteOperation), null);
                 }
-                catch { }
+                catch
+                {
+                    // the operation could not begin; end it as failed
+                    this.JoinNetwork_CompleteOperation(null);
+                }
             }
         }
 
@@ -924,7 +933,11 @@ namespace IFirmwareUpdate
                 {
                     this.m_ZWaveController.BeginReceiveConfiguration(new AsyncCallback(this.ReceiveUpdate_CompleteOperation), null);
                 }
-                catch { }
+                catch
+                {
+                    // the operation could not begin; end it as failed
+                    this.ReceiveUpdate_CompleteOperation(null);
+                }
             }
         }
 
@@ -996,7 +1009,11 @@ namespace IFirmwareUpdate
                 {
                     this.m_ZWaveController.BeginReceiveConfiguration(new AsyncCallback(this.LeaveNetwork_CompleteOperation), null);
                 }
-                catch { }
+                catch
+                {
+                    // the operation could not begin; end it as failed
+                    this.LeaveNetwork_CompleteOperation(null);
+                }
             }
         }
 
@@ -1072,7 +1089,11 @@ namespace IFirmwareUpdate
             {
                 this.m_ZWaveController.BeginAddDevice(new AsyncCallback(this.AddDevice_CompleteOperation), null);
             }
-            catch { }
+            catch
+            {
+                // the operation could not begin; end it as failed
+                this.AddDevice_CompleteOperation(null);
+            }
         }
 
         private void AddDevice_CompleteOperation(IAsyncResult asyncResult)
@@ -1150,7 +1171,11 @@ namespace IFirmwareUpdate
             {
                 this.m_ZWaveController.BeginRemoveDevice(new AsyncCallback(this.RemoveDevice_CompleteOperation), null);
             }
-            catch { }
+            catch
+            {
+                // the operation could not begin; end it as failed
+                this.RemoveDevice_CompleteOperation(null);
+            }
         }
 
         private void RemoveDevice_CompleteOperation(IAsyncResult asyncResult)
@@ -1366,8 +1391,8 @@ namespace IFirmwareUpdate
 
         private void contextMenuRefreshDevice_Click(object sender, EventArgs e)
         {
-            // the context munu references a device; pass it to the refresh devices method as state
-            this.RefreshDevices(m_ZWaveDeviceForContextMenu);
+            // the context munu references a device; pass it to the refresh devices method as state, in a background thread
+            ThreadPool.QueueUserWorkItem(new WaitCallback(this.RefreshDevices), m_ZWaveDeviceForContextMenu);
         }
 
 #endregion

@@ -191,6 +191,7 @@ namespace IFirmwareUpdate
             this.Text = "Telnonia Firmware Update";
             this.Resize += new System.EventHandler(this.UpdateChecklistForm_Resize);
             this.Load += new System.EventHandler(this.UpdateChecklistForm_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.UpdateChecklistForm_FormClosing);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox2)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -320,13 +321,13 @@ namespace IFirmwareUpdate
             // before we begin the worker thread that will update the progress of the update.
             UpdatePercentAndTimeRemaining(0.0f);
 
+            // updating from here on, so that Cancel and closing the window wait for the worker thread
+            m_IsUpdating = true;
             ThreadPool.QueueUserWorkItem(new WaitCallback(this.UpdateDevicesAsync));
         }
 
         void UpdateDevicesAsync(object threadState)
         {
-            m_IsUpdating = true;
-            
             // calculate the total amount of bytes to update, so that we can accurately
             // update the progress bar.
             int totalNumberOfDevicesToUpdate = m_DevicesToUpdate.Count;
@@ -339,7 +340,7 @@ namespace IFirmwareUpdate
             {
                 DeviceInfo di = m_DevicesToUpdate[i];
                 string deviceKey = di.ProductKey;
-                if (deviceKey == string.Empty)
+                if (deviceKey == string.Empty && di.ManufacturerID.HasValue && di.ManufacturerProductTypeID.HasValue && di.ManufacturerProductID.HasValue)
                 {
                     deviceKey = Telnonia.IW_Device.CreateProductID(
                             di.ManufacturerID.Value,
@@ -365,7 +366,7 @@ namespace IFirmwareUpdate
                 Telnonia.IW_FirmwareTransfer fwtransfer = new Telnonia.IW_FirmwareTransfer(m_ZWaveController);
                 
                 string deviceKey = di.ProductKey;
-                if (deviceKey == string.Empty)
+                if (deviceKey == string.Empty && di.ManufacturerID.HasValue && di.ManufacturerProductTypeID.HasValue && di.ManufacturerProductID.HasValue)
                 {
                     deviceKey = Telnonia.IW_Device.CreateProductID(
                             di.ManufacturerID.Value,
@@ -374,6 +375,12 @@ namespace IFirmwareUpdate
                 }
                 Telnonia.IW_Device d = null;
                 m_FirmwareFile.Devices.TryGetValue(deviceKey, out d);
+                if (d == null)
+                {
+                    // the firmware file holds no image for this device
+                    UpdateDeviceStatus(i, STATUS_IMAGE_INDEX_FAILED);
+                    continue;
+                }
                 Telnonia.IW_FirmwareTransferState state = new Telnonia.IW_FirmwareTransferState();
                 if (d.WarningString != null && d.WarningString != string.Empty)
                     MessageBox.Show(
@@ -538,6 +545,13 @@ namespace IFirmwareUpdate
                         " seconds remaining";
                 }
             }
+        }
+
+        private void UpdateChecklistForm_FormClosing(object sender, FormClosingEventArgs e)
+        {
+            // the window stays while the devices are updated; Cancel stops the update
+            if (m_IsUpdating)
+                e.Cancel = true;
         }
 
         private void UpdateChecklistForm_Resize(object sender, EventArgs e)
