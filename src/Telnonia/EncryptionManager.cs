@@ -7,22 +7,20 @@ namespace Telnonia
     class EncryptionManager
     {
         private RijndaelManaged RMCrypto = null;
-        private ICryptoTransform e = null;
-        private ICryptoTransform d = null;
+        private ICryptoTransform encryptor = null;
+        private ICryptoTransform decryptor = null;
 
         public EncryptionManager(byte[] key, byte[] IV)
         {
             RMCrypto = new RijndaelManaged();
-            e = RMCrypto.CreateEncryptor(key, IV);
-            d = RMCrypto.CreateDecryptor(key, IV);
+            encryptor = RMCrypto.CreateEncryptor(key, IV);
+            decryptor = RMCrypto.CreateDecryptor(key, IV);
         }
 
         public MemoryStream EncryptStream(Stream InputStream)
         {
             MemoryStream OutputMS = new MemoryStream();
-            RijndaelManaged Algorithm = new RijndaelManaged();
-            Algorithm.Padding = PaddingMode.PKCS7;
-            CryptoStream cs = new CryptoStream(OutputMS, e, CryptoStreamMode.Write);
+            CryptoStream cs = new CryptoStream(OutputMS, encryptor, CryptoStreamMode.Write);
             int iByte;
             try
             {
@@ -44,9 +42,7 @@ namespace Telnonia
         public MemoryStream DecryptStream(Stream InputStream)
         {
             MemoryStream OutputMS = new MemoryStream();
-            RijndaelManaged Algorithm = new RijndaelManaged();
-            Algorithm.Padding = PaddingMode.PKCS7;
-            CryptoStream cs = new CryptoStream(InputStream, d, CryptoStreamMode.Read);
+            CryptoStream cs = new CryptoStream(InputStream, decryptor, CryptoStreamMode.Read);
             int iByte;
             try
             {
