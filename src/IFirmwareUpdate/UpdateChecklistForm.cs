@@ -331,7 +331,6 @@ namespace IFirmwareUpdate
             // calculate the total amount of bytes to update, so that we can accurately
             // update the progress bar.
             int totalNumberOfDevicesToUpdate = m_DevicesToUpdate.Count;
-            Telnonia.IW_FirmwareTransfer fwTransfer = new Telnonia.IW_FirmwareTransfer(m_ZWaveController);
 
             long totalBytesToUpdate = 0;
             long totalBytesUpdated = 0;
