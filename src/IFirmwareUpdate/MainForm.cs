@@ -383,7 +383,7 @@ namespace IFirmwareUpdate
                     }
 
                     // set colors and state depending on available updates
-                    if (deviceInfo.Version != null && availableVersion != null && deviceInfo.Version < availableVersion && deviceInfo.Version != null && availableVersion != null)
+                    if (deviceInfo.Version != null && availableVersion != null && deviceInfo.Version < availableVersion)
                     {
                         // configure for update available
                         listViewItem.ForeColor = this.m_UpdatableDeviceColor;
@@ -392,12 +392,12 @@ namespace IFirmwareUpdate
                             listViewItem.Checked = true;
                         }
                     }
-                    else if (deviceInfo.Version != null && availableVersion != null && deviceInfo.Version > availableVersion && deviceInfo.Version != null && availableVersion != null)
+                    else if (deviceInfo.Version != null && availableVersion != null && deviceInfo.Version > availableVersion)
                     {
                         // configure for downgrade available
                         listViewItem.ForeColor = Color.Red;
                     }
-                    else if (deviceInfo.Version != null && availableVersion != null && deviceInfo.Version.Value == availableVersion.Value && deviceInfo.Version != null && availableVersion != null)
+                    else if (deviceInfo.Version != null && availableVersion != null && deviceInfo.Version.Value == availableVersion.Value)
                     {
                         // configure same version present
                         listViewItem.ForeColor = Color.Black;
